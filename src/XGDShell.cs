@@ -425,7 +425,7 @@ namespace XGDShell
         #region Path
         void InitPath()
         {
-            AppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().CodeBase.Substring(8));
+            AppPath = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath);
         }
         #endregion
 
