@@ -193,7 +193,7 @@ namespace XGDShell
             foreach (string item in SelectedItemPaths)
             {
                 Itens = new StringBuilder();
-                Itens.AppendLine(String.Format("{0}", Path.GetFullPath(item)));
+                Itens.Append(String.Format("{0}", Path.GetFullPath(item)));
                 break;
             }
 
@@ -216,7 +216,7 @@ namespace XGDShell
             foreach (string item in SelectedItemPaths)
             {
                 Itens = new StringBuilder();
-                Itens.AppendLine(String.Format("{0}", Path.GetFullPath(item)));
+                Itens.Append(String.Format("{0}", Path.GetFullPath(item)));
                 break;
             }
 
@@ -246,7 +246,7 @@ namespace XGDShell
             foreach (string item in SelectedItemPaths)
             {
                 Itens = new StringBuilder();
-                Itens.AppendLine(String.Format("{0}", Path.GetFullPath(item)));
+                Itens.Append(String.Format("{0}", Path.GetFullPath(item)));
                 break;
             }
 
@@ -257,7 +257,7 @@ namespace XGDShell
 
                 FolderBrowserDialog Fbr = new FolderBrowserDialog();
                 // SelectFolder is a format string whose {0} receives the file name after the last
-                // backslash. For "D:\g\halo.iso" that is "halo.iso" plus the trailing newline.
+                // backslash. For "D:\g\halo.iso" that is "halo.iso".
                 Fbr.Description = String.Format(Lang["SelectFolder"], InFile.Substring(InFile.LastIndexOf('\\') + 1));
 
                 // Cancelling the dialog launches nothing.
@@ -282,7 +282,7 @@ namespace XGDShell
             foreach (string item in SelectedItemPaths)
             {
                 Itens = new StringBuilder();
-                Itens.AppendLine(String.Format("{0}", Path.GetFullPath(item)));
+                Itens.Append(String.Format("{0}", Path.GetFullPath(item)));
                 break;
             }
 
@@ -347,7 +347,7 @@ namespace XGDShell
             foreach (string item in SelectedItemPaths)
             {
                 Itens = new StringBuilder();
-                Itens.AppendLine(String.Format("{0}", Path.GetFullPath(item)));
+                Itens.Append(String.Format("{0}", Path.GetFullPath(item)));
                 break;
             }
 
@@ -384,7 +384,7 @@ namespace XGDShell
             foreach (string item in SelectedItemPaths)
             {
                 ItensTmp = new StringBuilder();
-                ItensTmp.AppendLine(String.Format("{0}", Path.GetFullPath(item)));
+                ItensTmp.Append(String.Format("{0}", Path.GetFullPath(item)));
                 Itens.Add(ItensTmp.ToString());
             }
 
@@ -398,7 +398,7 @@ namespace XGDShell
                     {
                         string InFile = item;
                         // The output folder is the path cut at its last dot, next to the image.
-                        // "D:\g\halo.iso\r\n" gives "D:\g\halo". A path with no dot makes
+                        // "D:\g\halo.iso" gives "D:\g\halo". A path with no dot makes
                         // LastIndexOf return -1, and Substring throws, which the catch below
                         // reports.
                         string OutDir = InFile.Substring(0, InFile.LastIndexOf('.'));
@@ -485,12 +485,12 @@ namespace XGDShell
         void Execute(string Exec, string Args)
         {
             // The "runas" verb asks for elevation, and a Verb is only honoured when
-            // UseShellExecute is true. The executable name is quoted because AppPath may contain
-            // spaces; arguments are passed through unchanged.
+            // UseShellExecute is true. The executable name is taken whole, spaces included, so it
+            // needs no quotes; arguments are passed through unchanged.
             ProcessStartInfo Start = new ProcessStartInfo
             {
                 Verb = "runas",
-                FileName = "\"" + AppPath + "\\" + Exec + "\"",
+                FileName = AppPath + "\\" + Exec,
                 Arguments = Args,
                 WorkingDirectory = AppPath,
                 CreateNoWindow = true,
