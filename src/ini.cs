@@ -29,11 +29,12 @@ namespace user
             foreach (string Line in File.ReadAllLines(FilePath))
             {
                 string Trimmed = Line.Trim();
+                int Equal = Line.IndexOf('=');
 
                 if (Trimmed.StartsWith("[") && Trimmed.EndsWith("]")){
                     Current = Trimmed.Substring(1, Trimmed.Length - 2);
-                }else if (Current == Section && Line.Contains("=")){
-                    Values[Line.Substring(0, Line.IndexOf('=')).Trim()] = Line.Substring(Line.IndexOf('=') + 1);
+                }else if (Current == Section && Equal >= 0){
+                    Values[Line.Substring(0, Equal).Trim()] = Line.Substring(Equal + 1);
                 }
             }
 
