@@ -5,6 +5,8 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Text;
+using System.Threading;
 
 namespace Tool
 {
@@ -18,7 +20,27 @@ namespace Tool
                 Line += " [" + Arg + "]";
             }
             Console.WriteLine(Line);
-            File.AppendAllText("launched.log", Line + Environment.NewLine);
+
+            // Tools started together take turns: the lock on the log's first byte is held by one
+            // process at a time, and each writes at the end that it finds.
+            using (FileStream Log = new FileStream("launched.log", FileMode.OpenOrCreate, FileAccess.Write, FileShare.ReadWrite))
+            {
+                while (true)
+                {
+                    try
+                    {
+                        Log.Lock(0, 1);
+                        break;
+                    }
+                    catch (IOException)
+                    {
+                        Thread.Sleep(10);
+                    }
+                }
+                byte[] Bytes = Encoding.UTF8.GetBytes(Line + Environment.NewLine);
+                Log.Seek(0, SeekOrigin.End);
+                Log.Write(Bytes, 0, Bytes.Length);
+            }
         }
     }
 }
