@@ -19,6 +19,7 @@ namespace XGDShell.Tests
         private static readonly string AppPath = Path.GetDirectoryName(new Uri(typeof(global::XGDShell.XGDShell).Assembly.CodeBase).LocalPath);
         private static readonly string Log = Path.Combine(AppPath, "launched.log");
         private static readonly string Halo = Path.Combine(Path.GetTempPath(), "halo.iso");
+        private static readonly string Other = Path.Combine(Path.GetTempPath(), "other.iso");
         private static readonly string Readme = Path.Combine(Path.GetTempPath(), "readme.txt");
         private const string AllEntries = "Extract=1\nExtractTo=1\nExtractToFTP=1\nAddList=1\nGOD=1\nExplore=1\nSettings=1\nUpdates=1\nAbout=1\n";
 
@@ -79,8 +80,6 @@ namespace XGDShell.Tests
         [Fact]
         public void ExtractHereStartsOnePerImageNextToIt()
         {
-            string Other = Path.Combine(Path.GetTempPath(), "other.iso");
-
             Assert.Equal(new[] { Extract(Halo), Extract(Other) }, Click("Extract here", 2, null, Halo, Readme, Other).OrderBy(Line => Line));
         }
 
@@ -114,7 +113,7 @@ namespace XGDShell.Tests
             File.Move(Tool, Tool + ".away");
             try
             {
-                Assert.Empty(Click("Extract here", 0, null, Halo, Path.Combine(Path.GetTempPath(), "other.iso")));
+                Assert.Empty(Click("Extract here", 0, null, Halo, Other));
                 Assert.Equal(2, Answered.Count(Text => Text.StartsWith("error ")));
             }
             finally
