@@ -200,7 +200,7 @@ namespace XGDShell
             try
             {
                 string FilePath = Itens.ToString();
-                Execute("AddList.exe", FilePath);
+                Execute("AddList.exe", "\"" + FilePath + "\"");
             }
             catch (Exception ex)
             {
@@ -289,7 +289,7 @@ namespace XGDShell
             try
             {
                 string FilePath = Itens.ToString();
-                Execute("Explore.exe", FilePath);
+                Execute("Explore.exe", "\"" + FilePath + "\"");
             }
             catch (Exception ex)
             {
@@ -496,9 +496,9 @@ namespace XGDShell
                 CreateNoWindow = true,
                 UseShellExecute = true
             };
-            // Launching does not wait for the child. A declined elevation prompt or a missing
-            // executable throws here and reaches the caller's catch.
-            Process.Start(Start);
+            // Launching does not wait for the child, and its handle is released at once. A declined
+            // elevation prompt or a missing executable throws here and reaches the caller's catch.
+            Process.Start(Start)?.Dispose();
         }
 
         #endregion

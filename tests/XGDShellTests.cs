@@ -18,7 +18,7 @@ namespace XGDShell.Tests
         #region Variaveis
         private static readonly string AppPath = Path.GetDirectoryName(new Uri(typeof(global::XGDShell.XGDShell).Assembly.CodeBase).LocalPath);
         private static readonly string Log = Path.Combine(AppPath, "launched.log");
-        private static readonly string Halo = Path.Combine(Path.GetTempPath(), "halo.iso");
+        private static readonly string Halo = Path.Combine(Path.GetTempPath(), "my halo.iso");
         private static readonly string Other = Path.Combine(Path.GetTempPath(), "other.iso");
         private static readonly string Readme = Path.Combine(Path.GetTempPath(), "readme.txt");
         private const string AllEntries = "Extract=1\nExtractTo=1\nExtractToFTP=1\nAddList=1\nGOD=1\nExplore=1\nSettings=1\nUpdates=1\nAbout=1\n";
@@ -89,7 +89,7 @@ namespace XGDShell.Tests
         public void FolderDialogNamesTheFileAndOkStartsTheTool(string Label, string Expected)
         {
             Assert.Equal(new[] { String.Format(Expected, Halo, Environment.GetFolderPath(Environment.SpecialFolder.Desktop)) }, Click(Label, 1, ChooseTopFolder, Halo));
-            Assert.Contains("halo.iso", Answered.Single());
+            Assert.Contains("my halo.iso", Answered.Single());
 
             Assert.Empty(Click(Label, 0, Form => Form.CancelButton.PerformClick(), Halo));
         }
