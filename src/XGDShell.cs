@@ -65,7 +65,7 @@ namespace XGDShell
             foreach (string item in SelectedItemPaths)
             {
                 Itens = new StringBuilder();
-                Itens.AppendLine(String.Format("{0}", Path.GetFullPath(item)));
+                Itens.AppendLine(Path.GetFullPath(item));
                 break;
             }
 
@@ -193,7 +193,7 @@ namespace XGDShell
             foreach (string item in SelectedItemPaths)
             {
                 Itens = new StringBuilder();
-                Itens.Append(String.Format("{0}", Path.GetFullPath(item)));
+                Itens.Append(Path.GetFullPath(item));
                 break;
             }
 
@@ -216,7 +216,7 @@ namespace XGDShell
             foreach (string item in SelectedItemPaths)
             {
                 Itens = new StringBuilder();
-                Itens.Append(String.Format("{0}", Path.GetFullPath(item)));
+                Itens.Append(Path.GetFullPath(item));
                 break;
             }
 
@@ -246,7 +246,7 @@ namespace XGDShell
             foreach (string item in SelectedItemPaths)
             {
                 Itens = new StringBuilder();
-                Itens.Append(String.Format("{0}", Path.GetFullPath(item)));
+                Itens.Append(Path.GetFullPath(item));
                 break;
             }
 
@@ -282,7 +282,7 @@ namespace XGDShell
             foreach (string item in SelectedItemPaths)
             {
                 Itens = new StringBuilder();
-                Itens.Append(String.Format("{0}", Path.GetFullPath(item)));
+                Itens.Append(Path.GetFullPath(item));
                 break;
             }
 
@@ -347,7 +347,7 @@ namespace XGDShell
             foreach (string item in SelectedItemPaths)
             {
                 Itens = new StringBuilder();
-                Itens.Append(String.Format("{0}", Path.GetFullPath(item)));
+                Itens.Append(Path.GetFullPath(item));
                 break;
             }
 
@@ -384,7 +384,7 @@ namespace XGDShell
             foreach (string item in SelectedItemPaths)
             {
                 ItensTmp = new StringBuilder();
-                ItensTmp.Append(String.Format("{0}", Path.GetFullPath(item)));
+                ItensTmp.Append(Path.GetFullPath(item));
                 Itens.Add(ItensTmp.ToString());
             }
 
